@@ -1,0 +1,5 @@
+namespace AuthenticationWebAPI.Exceptions;
+
+public class SessionNotFoundException(int sessionId) : Exception(Resource.SessionNotFound + sessionId)
+{
+}

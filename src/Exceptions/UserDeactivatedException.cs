@@ -1,0 +1,5 @@
+namespace AuthenticationWebAPI.Exceptions;
+
+public class UserDeactivatedException() : Exception(Resource.UserDeactivated)
+{
+}

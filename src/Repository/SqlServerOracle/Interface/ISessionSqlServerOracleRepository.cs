@@ -1,0 +1,7 @@
+using AuthenticationWebAPI.Repository.Interface;
+
+namespace AuthenticationWebAPI.Repository.SqlServerOracle.Interface;
+
+public interface ISessionSqlServerOracleRepository : ISessionRepository
+{
+}

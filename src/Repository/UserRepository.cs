@@ -1,0 +1,34 @@
+using AuthenticationWebAPI.Repository.Interface;
+using AuthenticationWebAPI.Repository.Odbc.Interface;
+using AuthenticationWebAPI.Repository.SqlServerOracle.Interface;
+using APIUtils.Database.Common;
+using APIUtils.Database.Smart.Model;
+
+namespace AuthenticationWebAPI.Repository;
+
+public class UserRepository : IUserRepository
+{
+    private IUserSqlServerOracleRepository repoServerOracle;
+    private IUserOdbcRepository repoOdbc;
+
+    public UserRepository(IUserSqlServerOracleRepository repoServerOracle, IUserOdbcRepository repoOdbc)
+    {
+        this.repoServerOracle = repoServerOracle;
+        this.repoOdbc = repoOdbc;
+    }
+
+    public async Task<Usr> FindByLogin(string login)
+    {
+        var databaseConfig = new DatabaseSettings();
+        if (databaseConfig.DatabaseType == DatabaseType.Odbc)
+        {
+            var usuario = await repoOdbc.FindByLogin(login);
+            return usuario;
+        }
+        else
+        {
+            var usuario = await repoServerOracle.FindByLogin(login);
+            return usuario;
+        }
+    }
+}
