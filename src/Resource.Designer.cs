@@ -140,7 +140,7 @@ namespace AuthenticationWebAPI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Informação &apos;{fieldName}&apos; é requerida.
+        ///   Looks up a localized string similar to Informação &apos;{0}&apos; é requerida.
         /// </summary>
         public static string MissingRequiredField {
             get {

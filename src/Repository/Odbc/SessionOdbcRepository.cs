@@ -35,6 +35,10 @@ public class SessionOdbcRepository : ConnectionOdbcRepository, ISessionOdbcRepos
 
     private static string? EscaparTexto(object? valor) => valor?.ToString()?.Replace("'", "''");
 
+    private static string InsereDateTimeSeNulo(DateTime? valor) => valor != null ? $"'{valor:yyyy-MM-dd HH:mm:ss}'" : "NULL";
+
+    private static string InsereIntegerSeNulo(int? valor) => valor != null ? $"{valor}" : "NULL";
+
     public async Task CreateSession(GrSes session)
     {
         var sql = $"""

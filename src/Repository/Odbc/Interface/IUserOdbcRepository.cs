@@ -1,0 +1,7 @@
+using AuthenticationWebAPI.Repository.Interface;
+
+namespace AuthenticationWebAPI.Repository.Odbc.Interface;
+
+public interface IUserOdbcRepository : IUserRepository
+{
+}
