@@ -34,6 +34,7 @@ public class RequestLoggerMiddleware : RequestLoggerMiddlewareBase
 
     protected override void OnRequestEntry(RequestLoggerInfo.Request info)
     {
+        login = string.Empty;
         if (!string.IsNullOrWhiteSpace(info.RequestBody))
         {
             JsonDocument? requestJson = JsonDocument.Parse(info.RequestBody);

@@ -97,6 +97,7 @@ public static class Crypto
         switch (upperAlgo)
         {
             case SHA2:
+            case "SHA256":
                 using (var sha = SHA256.Create())
                 {
                     hashBytes = SHA256.HashData(bytes);

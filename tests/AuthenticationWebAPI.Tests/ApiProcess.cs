@@ -71,6 +71,23 @@ public abstract class ApiProcess : IDisposable
         get { lock (output) return output.ToString(); }
     }
 
+    /// <summary>Waits a little for a text in the console output, which the logger writes in the background.</summary>
+    public async Task<bool> OutputContains(string text)
+    {
+        for (var i = 0; i < 50 && !Output.Contains(text); i++)
+            await Task.Delay(100);
+        return Output.Contains(text);
+    }
+
+    /// <summary>Creates a user and a session for it; answers the session's id.</summary>
+    public async Task<int> CreateSession()
+    {
+        var login = await Db.CreateUser("123");
+        var (status, body) = await Send(HttpMethod.Post, "Session", new { login, senha = "123", origem = "TESTE" });
+        Assert.Equal(200, status);
+        return body.GetProperty("detalhes").GetProperty("sessionId").GetInt32();
+    }
+
     /// <summary>Sends a request; answers the status and the JSON answer's root.</summary>
     public async Task<(int Status, JsonElement Body)> Send(HttpMethod method, string path, object? body = null)
     {
@@ -91,11 +108,16 @@ public abstract class ApiProcess : IDisposable
     }
 }
 
-public class DefaultApi() : ApiProcess(
-    ("SessionManagement__CleanupIntervalMinutes", "1"), ("SessionManagement__ExpirationThreshold", "1"));
+public class DefaultApi() : ApiProcess(("Smart__IniPath", IniFile),
+    ("SessionManagement__CleanupIntervalMinutes", "1"), ("SessionManagement__ExpirationThreshold", "1"))
+{
+    public static readonly string IniFile = Path.Combine(Path.GetTempPath(), $"smart-{Environment.ProcessId}.ini");
+}
 
 public class OdbcApi() : ApiProcess(("DatabaseSettings__DatabaseType", "Odbc"),
     ("SessionManagement__CleanupIntervalMinutes", "1"), ("SessionManagement__ExpirationThreshold", "1"));
+
+public class NoSessionApi() : ApiProcess(("SessionManagement__Enabled", "false"));
 
 public class NoDatabaseApi() : ApiProcess(("ConnectionStrings__SmartOdbc",
     "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=1;Database=smart;Uid=smart;Pwd=smart"));
