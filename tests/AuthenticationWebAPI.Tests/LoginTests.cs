@@ -6,36 +6,44 @@ using AuthenticationWebAPI.Util;
 
 namespace AuthenticationWebAPI.Tests;
 
-public class LoginTests(DefaultApi api) : IClassFixture<DefaultApi>
+/// <summary>The Login token job, in each database mode.</summary>
+public abstract class TokenJobTests(ApiProcess api)
 {
-    private async Task<int> Login(string login, string senha, string? origem = null)
-        => (await api.Send(HttpMethod.Post, "", new { login, senha, origem })).Status;
+    protected ApiProcess Api { get; } = api;
+
+    protected async Task<int> Login(string login, string senha, string? origem = null)
+        => (await Api.Send(HttpMethod.Post, "", new { login, senha, origem })).Status;
 
     [Fact]
-    public async Task Login_issues_a_token_and_stores_it_in_GRW()
+    public async Task Login_issues_a_token_and_stores_it_in_GRW_and_404_for_an_unknown_user()
     {
         var login = await Db.CreateUser("123");
 
-        var (status, body) = await api.Send(HttpMethod.Post, "", new { login, senha = "123" });
+        var (status, body) = await Api.Send(HttpMethod.Post, "", new { login, senha = "123" });
 
         Assert.Equal(200, status);
         var token = body.GetProperty("detalhes").GetString()!;
         Assert.Matches("^\\{[0-9A-F]{8}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{12}\\}$", token);
         Assert.Equal($"{login} A WebService", await Db.Scalar(
             "SELECT GRW_USR_LOGIN || ' ' || GRW_STATUS || ' ' || GRW_APP FROM GRW WHERE GRW_GUID = $1", token));
+        Assert.Equal(404, await Login("nobody-" + login, "123"));
     }
+}
 
+public class OdbcLoginTests(OdbcApi api) : TokenJobTests(api), IClassFixture<OdbcApi>;
+
+public class LoginTests(DefaultApi fixture) : TokenJobTests(fixture), IClassFixture<DefaultApi>
+{
     [Fact]
-    public async Task Login_refuses_unknown_inactive_wrong_and_missing_credentials()
+    public async Task Login_refuses_inactive_wrong_and_missing_credentials()
     {
         var login = await Db.CreateUser("123");
         var inactive = await Db.CreateUser("123", status: "I");
 
-        Assert.Equal(404, await Login("nobody-" + login, "123"));
         Assert.Equal(401, await Login(inactive, "123"));
         Assert.Equal(401, await Login(login, "124"));
         Assert.Equal(422, await Login("", "123"));
-        var (status, body) = await api.Send(HttpMethod.Post, "", new { login });
+        var (status, body) = await Api.Send(HttpMethod.Post, "", new { login });
         Assert.Equal(422, status);
         Assert.Equal("Informação 'Senha' é requerida", body.GetProperty("mensagem").GetString());
     }
@@ -115,7 +123,7 @@ public class LoginTests(DefaultApi api) : IClassFixture<DefaultApi>
         var recent = await Db.CreateUser("123", expira: "S", dtAlterSenha: DateTime.Now.AddDays(-29));
         var neverExpires = await Db.CreateUser("123", expira: "N", dtAlterSenha: DateTime.Now.AddDays(-31));
 
-        var (status, body) = await api.Send(HttpMethod.Post, "", new { login = expired, senha = "123" });
+        var (status, body) = await Api.Send(HttpMethod.Post, "", new { login = expired, senha = "123" });
         Assert.Equal(401, status);
         Assert.Equal("A senha expirou.", body.GetProperty("mensagem").GetString());
         Assert.Equal(200, await Login(recent, "123"));

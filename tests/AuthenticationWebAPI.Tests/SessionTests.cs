@@ -81,12 +81,13 @@ public abstract class SessionCleanupTests(ApiProcess api)
         var alive = await api.CreateSession();
         await Db.Scalar("UPDATE GR_SES SET GR_SES_DTHR_PULSO = LOCALTIMESTAMP - INTERVAL '2 minutes' WHERE GR_SES_ID = $1", idle);
 
-        var sql = "SELECT GR_SES_STATUS || ' ' || GR_SES_MSG_USR || ' ' || (GR_SES_KILL_DTHR IS NOT NULL)::TEXT FROM GR_SES WHERE GR_SES_ID = $1";
-        for (var i = 0; i < 150 && await Db.Scalar(sql, idle) is DBNull; i++)
+        var status = "SELECT GR_SES_STATUS FROM GR_SES WHERE GR_SES_ID = $1";
+        for (var i = 0; i < 150 && (string)(await Db.Scalar(status, idle))! == "A"; i++)
             await Task.Delay(1000);
 
-        Assert.Equal("E Sessão encerrada por inatividade. true", await Db.Scalar(sql, idle));
-        Assert.Equal("A", await Db.Scalar("SELECT GR_SES_STATUS FROM GR_SES WHERE GR_SES_ID = $1", alive));
+        Assert.Equal("E Sessão encerrada por inatividade. true", await Db.Scalar(
+            "SELECT GR_SES_STATUS || ' ' || GR_SES_MSG_USR || ' ' || (GR_SES_KILL_DTHR IS NOT NULL)::TEXT FROM GR_SES WHERE GR_SES_ID = $1", idle));
+        Assert.Equal("A", await Db.Scalar(status, alive));
     }
 }
 
@@ -113,3 +114,7 @@ public class SessionDisabledTests(NoSessionApi api) : IClassFixture<NoSessionApi
             answers[0].Body.GetProperty("mensagem").GetString());
     }
 }
+
+public class OdbcSessionTests(OdbcApi api) : SessionJobTests(api), IClassFixture<OdbcApi>;
+
+public class SessionCleanupOdbcTests(OdbcApi api) : SessionCleanupTests(api), IClassFixture<OdbcApi>;

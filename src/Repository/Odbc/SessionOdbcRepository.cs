@@ -8,6 +8,9 @@ namespace AuthenticationWebAPI.Repository.Odbc;
 
 public class SessionOdbcRepository : ConnectionOdbcRepository, ISessionOdbcRepository
 {
+    // Sessões entregues ao serviço, que as altera e depois chama Commit
+    private readonly List<GrSes> sessoesCarregadas = [];
+
     public SessionOdbcRepository(TransactionContextOdbc ctx) : base(ctx)
     {
     }
@@ -100,6 +103,7 @@ public class SessionOdbcRepository : ConnectionOdbcRepository, ISessionOdbcRepos
             throw new SessionNotFoundException(sessionId);
         }
 
+        sessoesCarregadas.Add(session);
         return session;
     }
 
@@ -115,6 +119,27 @@ public class SessionOdbcRepository : ConnectionOdbcRepository, ISessionOdbcRepos
 
         var sessions = await QueryAsync<GrSes>(sql);
 
+        sessoesCarregadas.AddRange(sessions);
         return sessions.ToList();
+    }
+
+    public override async Task Commit()
+    {
+        foreach (var session in sessoesCarregadas)
+        {
+            await ExecuteAsync("""
+                UPDATE GR_SES
+                   SET GR_SES_STATUS = ?GrSesStatus?,
+                       GR_SES_DTHR_PULSO = ?GrSesDthrPulso?,
+                       GR_SES_DTHR_FIM = ?GrSesDthrFim?,
+                       GR_SES_KILL_DTHR = ?GrSesKillDthr?,
+                       GR_SES_KILL_OBS = ?GrSesKillObs?,
+                       GR_SES_MSG_USR = ?GrSesMsgUsr?
+                 WHERE GR_SES_ID = ?GrSesId?
+                """, session);
+        }
+
+        sessoesCarregadas.Clear();
+        await base.Commit();
     }
 }
