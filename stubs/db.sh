@@ -14,7 +14,7 @@ fi
 
 version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
 if ! pg_lsclusters -h | awk '{print $2}' | grep -qx smart; then
-  pg_createcluster "$version" smart --port "$port" -- --auth-local=peer --auth-host=scram-sha-256 >/dev/null
+  pg_createcluster "$version" smart --port "$port" --encoding UTF8 --locale C.UTF-8 -- --auth-local=peer --auth-host=scram-sha-256 >/dev/null
 fi
 sed -i "s/^#\?listen_addresses.*/listen_addresses = '127.0.0.1'/" "/etc/postgresql/$version/smart/postgresql.conf"
 pg_lsclusters -h | awk '$2 == "smart" {print $4}' | grep -q online || pg_ctlcluster "$version" smart start
