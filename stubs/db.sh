@@ -7,7 +7,7 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 port=5433
 
-if ! dpkg -s postgresql odbc-postgresql libodbc2 >/dev/null 2>&1; then
+if [ "$(dpkg-query -W -f='${Status}\n' postgresql odbc-postgresql libodbc2 2>/dev/null | grep -c 'install ok installed')" != 3 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql odbc-postgresql libodbc2 >/dev/null
 fi

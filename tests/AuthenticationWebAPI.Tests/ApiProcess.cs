@@ -59,10 +59,14 @@ public abstract class ApiProcess : IDisposable
                 if (Client.GetAsync("Test").Result.IsSuccessStatusCode)
                     break;
             }
-            catch (AggregateException) when (DateTime.Now < deadline && !process.HasExited)
+            catch (AggregateException)
             {
-                Thread.Sleep(200);
+                // not listening yet
             }
+
+            if (DateTime.Now > deadline || process.HasExited)
+                throw new InvalidOperationException("The program did not start:\n" + Output);
+            Thread.Sleep(200);
         }
     }
 
