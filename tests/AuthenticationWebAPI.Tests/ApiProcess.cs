@@ -139,11 +139,13 @@ public static class Db
         return await command.ExecuteScalarAsync();
     }
 
-    /// <summary>Inserts a user with a new login, and answers that login.</summary>
+    public static string NewLogin() => "u" + Guid.NewGuid().ToString("N")[..12];
+
+    /// <summary>Inserts a user, with a new login unless one is given, and answers that login.</summary>
     public static async Task<string> CreateUser(string senha, string? hash = null, string status = "A",
-        string? expira = null, DateTime? dtAlterSenha = null)
+        string? expira = null, DateTime? dtAlterSenha = null, string? login = null)
     {
-        var login = "u" + Guid.NewGuid().ToString("N")[..12];
+        login ??= NewLogin();
         await Scalar("""
             INSERT INTO USR (USR_LOGIN, USR_STATUS, USR_SENHA, USR_SENHA_HASH, USR_IND_SENHA_EXPIRA, USR_DT_ALTER_SENHA)
             VALUES ($1, $2, $3, $4, $5, $6)

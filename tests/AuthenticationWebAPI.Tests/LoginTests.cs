@@ -52,9 +52,8 @@ public class LoginTests(DefaultApi fixture) : TokenJobTests(fixture), IClassFixt
     public async Task Login_accepts_the_stored_password_in_its_encrypted_forms()
     {
         var encrypted = await Db.CreateUser(Crypto.EncryptPassword("abc"));
-        var login = "u" + Guid.NewGuid().ToString("N")[..12];
-        await Db.Scalar("INSERT INTO USR (USR_LOGIN, USR_STATUS, USR_SENHA) VALUES ($1, 'A', $2)",
-            login, Crypto.EncryptLoginAndPassword(login, "SENHA9"));
+        var login = Db.NewLogin();
+        await Db.CreateUser(Crypto.EncryptLoginAndPassword(login, "SENHA9"), login: login);
 
         Assert.Equal(200, await Login(encrypted, "abc"));
         Assert.Equal(401, await Login(encrypted, "abd"));
@@ -68,12 +67,10 @@ public class LoginTests(DefaultApi fixture) : TokenJobTests(fixture), IClassFixt
         return Convert.ToHexStringLower(algorithm.ComputeHash(Encoding.GetEncoding(1252).GetBytes(text)));
     }
 
-    private async Task<string> CreateHashUser(HashAlgorithm algorithm, string senha)
+    private static Task<string> CreateHashUser(HashAlgorithm algorithm, string senha)
     {
-        var login = "u" + Guid.NewGuid().ToString("N")[..12];
-        await Db.Scalar("INSERT INTO USR (USR_LOGIN, USR_STATUS, USR_SENHA, USR_SENHA_HASH) VALUES ($1, 'A', '', $2)",
-            login, Hash(algorithm, login + senha));
-        return login;
+        var login = Db.NewLogin();
+        return Db.CreateUser("", Hash(algorithm, login + senha), login: login);
     }
 
     private static Task SetIni(string key, string? value) => value == null
