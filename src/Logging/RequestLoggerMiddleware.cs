@@ -6,7 +6,8 @@ namespace AuthenticationWebAPI.Logging;
 
 public class RequestLoggerMiddleware : RequestLoggerMiddlewareBase
 {
-    private string login;
+    // O middleware é único para todas as requisições: o login é guardado por requisição
+    private readonly AsyncLocal<string> login = new();
     public RequestLoggerMiddleware(
       RequestDelegate next,
       ILogger<RequestLoggerMiddlewareBase> logger,
@@ -34,16 +35,16 @@ public class RequestLoggerMiddleware : RequestLoggerMiddlewareBase
 
     protected override void OnRequestEntry(RequestLoggerInfo.Request info)
     {
-        login = string.Empty;
+        login.Value = string.Empty;
         if (!string.IsNullOrWhiteSpace(info.RequestBody))
         {
             JsonDocument? requestJson = JsonDocument.Parse(info.RequestBody);
-            login = requestJson.GetStringOrNull("login") ?? string.Empty;
+            login.Value = requestJson.GetStringOrNull("login") ?? string.Empty;
         }
 
-        if (string.IsNullOrEmpty(login))
+        if (string.IsNullOrEmpty(login.Value))
         {
-            login = "ALNORA";
+            login.Value = "ALNORA";
         }
     }
 
@@ -57,7 +58,7 @@ public class RequestLoggerMiddleware : RequestLoggerMiddlewareBase
         }
 
         info.Lwl.LwlB2bPadrao = "AUTHWEBAPI";
-        info.Lwl.LwlUsrLogin = login;
+        info.Lwl.LwlUsrLogin = login.Value;
 
         if (string.IsNullOrEmpty(info.Lwl.LwlUsrLogin))
         {

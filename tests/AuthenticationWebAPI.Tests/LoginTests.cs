@@ -144,5 +144,13 @@ public class RequestLogTests(DefaultApi api) : IClassFixture<DefaultApi>
         Assert.True(await api.OutputContains("/api/v1/Login/Session/0 404 AUTHWEBAPI ALNORA Sessão não encontrada"));
         Assert.DoesNotContain("/api/v1/Login/Test ", api.Output);
         Assert.DoesNotContain("/api/v1/Login/Versao ", api.Output);
+
+        var logins = Enumerable.Range(0, 20).Select(_ => Db.NewLogin()).ToList();
+        await Task.WhenAll(logins.Select(other => api.Send(HttpMethod.Post, "", new { login = other, senha = "123" }))
+            .Concat(Enumerable.Range(1, 20).Select(id => api.Send(HttpMethod.Get, $"Session/-{id}"))));
+        foreach (var other in logins)
+            Assert.True(await api.OutputContains($"/api/v1/Login/ 404 AUTHWEBAPI {other} "));
+        for (var id = 1; id <= 20; id++)
+            Assert.True(await api.OutputContains($"/api/v1/Login/Session/-{id} 404 AUTHWEBAPI ALNORA "));
     }
 }
