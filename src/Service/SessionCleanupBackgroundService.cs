@@ -24,10 +24,18 @@ public class SessionCleanupBackgroundService : BackgroundService
         {
             await Task.Delay(interval, stoppingToken);
 
-            using var scope = serviceProvider.CreateScope();
-            var sessionService = scope.ServiceProvider.GetRequiredService<ISessionService>();
+            try
+            {
+                using var scope = serviceProvider.CreateScope();
+                var sessionService = scope.ServiceProvider.GetRequiredService<ISessionService>();
 
-            await sessionService.KillExpiredSessions();
+                await sessionService.KillExpiredSessions();
+            }
+            catch (Exception e)
+            {
+                // Uma falha (como a base fora do ar) não encerra a limpeza: ela volta a rodar no próximo intervalo
+                serviceProvider.GetRequiredService<ILogger<SessionCleanupBackgroundService>>().LogError(e, "Falha na limpeza de sessões expiradas");
+            }
         }
     }
 }

@@ -124,7 +124,9 @@ public class OdbcApi() : ApiProcess(("DatabaseSettings__DatabaseType", "Odbc"),
 public class NoSessionApi() : ApiProcess(("SessionManagement__Enabled", "false"));
 
 public class NoDatabaseApi() : ApiProcess(("ConnectionStrings__SmartOdbc",
-    "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=1;Database=smart;Uid=smart;Pwd=smart"));
+    "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=1;Database=smart;Uid=smart;Pwd=smart"),
+    ("ConnectionStrings__Smart", "Host=127.0.0.1;Port=1;Database=smart;Username=smart;Password=smart"),
+    ("SessionManagement__CleanupIntervalMinutes", "1"));
 
 /// <summary>The Smart database's stand-in, for the tests' own rows.</summary>
 public static class Db

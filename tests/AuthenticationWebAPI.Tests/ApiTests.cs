@@ -67,4 +67,13 @@ public class NoDatabaseTests(NoDatabaseApi api) : IClassFixture<NoDatabaseApi>
         Assert.Equal(400, status);
         Assert.Equal("Sem conexão!", body.GetProperty("mensagem").GetString());
     }
+
+    [Fact]
+    public async Task The_session_cleanup_fails_without_stopping_the_program_when_the_database_does_not_answer()
+    {
+        for (var i = 0; i < 180 && !api.Output.Contains("Falha na limpeza de sessões expiradas"); i++)
+            await Task.Delay(1000);
+
+        Assert.Equal(200, (await api.Send(HttpMethod.Get, "Test")).Status);
+    }
 }
