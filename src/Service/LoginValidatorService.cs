@@ -60,7 +60,7 @@ public class LoginValidatorService : ILoginValidatorService
     {
         login = login.Trim();
         providedPassword = providedPassword.Trim();
-        actualPassword = actualPassword.Trim();
+        actualPassword = actualPassword?.Trim();
 
         if (origem == "SMARTWEB" || login.ToUpper() == "PIXEONADM")
         {

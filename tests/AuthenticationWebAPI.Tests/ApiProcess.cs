@@ -144,7 +144,7 @@ public static class Db
     public static string NewLogin() => "u" + Guid.NewGuid().ToString("N")[..12];
 
     /// <summary>Inserts a user, with a new login unless one is given, and answers that login.</summary>
-    public static async Task<string> CreateUser(string senha, string? hash = null, string status = "A",
+    public static async Task<string> CreateUser(string? senha, string? hash = null, string status = "A",
         string? expira = null, DateTime? dtAlterSenha = null, string? login = null)
     {
         login ??= NewLogin();

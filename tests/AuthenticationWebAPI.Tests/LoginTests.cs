@@ -70,7 +70,7 @@ public class LoginTests(DefaultApi fixture) : TokenJobTests(fixture), IClassFixt
     private static Task<string> CreateHashUser(HashAlgorithm algorithm, string senha)
     {
         var login = Db.NewLogin();
-        return Db.CreateUser("", Hash(algorithm, login + senha), login: login);
+        return Db.CreateUser(null, Hash(algorithm, login + senha), login: login);
     }
 
     private static Task SetIni(string key, string? value) => value == null
