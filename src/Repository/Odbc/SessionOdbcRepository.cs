@@ -40,6 +40,8 @@ public class SessionOdbcRepository : ConnectionOdbcRepository, ISessionOdbcRepos
 
     private static string InsereDateTimeSeNulo(DateTime? valor) => valor != null ? $"'{valor:yyyy-MM-dd HH:mm:ss}'" : "NULL";
 
+    private static string InsereTextoSeNulo(string? valor) => valor != null ? $"'{EscaparTexto(valor)}'" : "NULL";
+
     private static string InsereIntegerSeNulo(int? valor) => valor != null ? $"{valor}" : "NULL";
 
     public async Task CreateSession(GrSes session)
@@ -72,14 +74,14 @@ public class SessionOdbcRepository : ConnectionOdbcRepository, ISessionOdbcRepos
                                         '{session.GrSesDthrIni:yyyy-MM-dd HH:mm:ss}',
                                         {InsereDateTimeSeNulo(session.GrSesDthrFim)},
                                         '{EscaparTexto(session.GrSesStatus)}',
-                                        '{EscaparTexto(session.GrSesUserRede)}',
+                                        {InsereTextoSeNulo(session.GrSesUserRede)},
                                         {InsereIntegerSeNulo(session.GrSesSid)},
                                         {InsereDateTimeSeNulo(session.GrSesDthrPulso)},
-                                        '{EscaparTexto(session.GrSesKillObs)}',
+                                        {InsereTextoSeNulo(session.GrSesKillObs)},
                                         {InsereDateTimeSeNulo(session.GrSesKillDthr)},
                                         '{EscaparTexto(session.GrSesServerName)}',
-                                        '{EscaparTexto(session.GrSesRemoteAddr)}',
-                                        '{EscaparTexto(session.GrSesMsgUsr)}',
+                                        {InsereTextoSeNulo(session.GrSesRemoteAddr)},
+                                        {InsereTextoSeNulo(session.GrSesMsgUsr)},
                                         '{EscaparTexto(session.GrSesBrowser)}')
                 """;
 
