@@ -6,7 +6,7 @@ namespace AuthenticationWebAPI.Util;
 
 public static class Crypto
 {
-    public const string SHA1 = "SHA256";
+    public const string SHA256 = "SHA256";
     public const string SHA2 = "SHA2";
     public const string MD5 = "MD5";
 
@@ -22,11 +22,11 @@ public static class Crypto
         StringBuilder result = new StringBuilder();
 
         int cont = 0;
-        int LenKey = key.Length;
+        int keyLength = key.Length;
 
-        for (int zl = 0, vltam = password.Length; zl < vltam; zl++)
+        for (int i = 0; i < password.Length; i++)
         {
-            int nChar = password[zl];
+            int nChar = password[i];
             int chave = key[cont];
 
             nChar += chave;
@@ -37,7 +37,7 @@ public static class Crypto
 
             cont = cont + 1;
 
-            if (cont >= LenKey)
+            if (cont >= keyLength)
             {
                 cont = 0;
             }
@@ -62,15 +62,15 @@ public static class Crypto
         for (int i = 0; i < password.Length; i++)
         {
             char currentChar = password[i];
-            int num = (int)currentChar;
-            int num2 = (int)login[i % loginLength];
-            int num3 = i + 1 + num2;
-            num3 %= 10;
-            int num4 = 94 - (num - 44) - num3;
+            int passwordChar = currentChar;
+            int loginChar = login[i % loginLength];
+            int shift = i + 1 + loginChar;
+            shift %= 10;
+            int encryptedChar = 94 - (passwordChar - 44) - shift;
 
-            if (num >= 41 && num <= 93 && num4 >= 41 && num4 <= 93)
+            if (passwordChar >= 41 && passwordChar <= 93 && encryptedChar >= 41 && encryptedChar <= 93)
             {
-                result.Append((char)num4);
+                result.Append((char)encryptedChar);
             }
             else
             {
@@ -97,23 +97,14 @@ public static class Crypto
         switch (upperAlgo)
         {
             case SHA2:
-            case "SHA256":
-                using (var sha = SHA256.Create())
-                {
-                    hashBytes = SHA256.HashData(bytes);
-                }
+            case SHA256:
+                hashBytes = System.Security.Cryptography.SHA256.HashData(bytes);
                 break;
             case MD5:
-                using (var md5 = System.Security.Cryptography.MD5.Create())
-                {
-                    hashBytes = System.Security.Cryptography.MD5.HashData(bytes);
-                }
+                hashBytes = System.Security.Cryptography.MD5.HashData(bytes);
                 break;
             default:
-                using (var sha1 = System.Security.Cryptography.SHA1.Create())
-                {
-                    hashBytes = System.Security.Cryptography.SHA1.HashData(bytes);
-                }
+                hashBytes = System.Security.Cryptography.SHA1.HashData(bytes);
                 break;
         }
 
