@@ -23,7 +23,7 @@ public class SessionRepository : ISessionRepository
 
         if (dbSettings.DatabaseType == DatabaseType.Odbc)
         {
-            await ((ISessionRepository)repoOdbc).CreateSession(session);
+            await repoOdbc.CreateSession(session);
             return;
         }
 
@@ -35,7 +35,7 @@ public class SessionRepository : ISessionRepository
         DatabaseSettings dbSettings = new DatabaseSettings();
 
         if (dbSettings.DatabaseType == DatabaseType.Odbc)
-            return await ((ISessionRepository)repoOdbc).FindActiveSessionById(sessionId);
+            return await repoOdbc.FindActiveSessionById(sessionId);
 
         return await repoServerOracle.FindActiveSessionById(sessionId);
     }
@@ -45,7 +45,7 @@ public class SessionRepository : ISessionRepository
         DatabaseSettings dbSettings = new DatabaseSettings();
 
         if (dbSettings.DatabaseType == DatabaseType.Odbc)
-            return await ((ISessionRepository)repoOdbc).FindExpiredSessions(threshold);
+            return await repoOdbc.FindExpiredSessions(threshold);
 
         return await repoServerOracle.FindExpiredSessions(threshold);
     }
@@ -56,7 +56,7 @@ public class SessionRepository : ISessionRepository
 
         if (dbSettings.DatabaseType == DatabaseType.Odbc)
         {
-            await ((ISessionRepository)repoOdbc).Commit();
+            await repoOdbc.Commit();
             return;
         }
 

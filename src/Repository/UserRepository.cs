@@ -22,13 +22,11 @@ public class UserRepository : IUserRepository
         var databaseConfig = new DatabaseSettings();
         if (databaseConfig.DatabaseType == DatabaseType.Odbc)
         {
-            var usuario = await repoOdbc.FindByLogin(login);
-            return usuario;
+            return await repoOdbc.FindByLogin(login);
         }
         else
         {
-            var usuario = await repoServerOracle.FindByLogin(login);
-            return usuario;
+            return await repoServerOracle.FindByLogin(login);
         }
     }
 }

@@ -24,8 +24,7 @@ public class UserOdbcRepository : ConnectionOdbcRepository, IUserOdbcRepository
                     WHERE USR.USR_LOGIN = '{loginSeguro}'
                     """;
 
-            var usuario = await QueryFirstOrDefaultAsync<Usr>(sql);
-            return usuario;
+            return await QueryFirstOrDefaultAsync<Usr>(sql);
         }
         catch (InvalidOperationException)
         {

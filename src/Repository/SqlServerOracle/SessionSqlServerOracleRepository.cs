@@ -38,9 +38,7 @@ public class SessionSqlServerOracleRepository : ISessionSqlServerOracleRepositor
     public async Task<List<GrSes>> FindExpiredSessions(TimeSpan threshold)
     {
         var limit = DateTime.Now - threshold;
-        var sessions = await _db.Sessions.Where(s => s.GrSesStatus == "A" && s.GrSesDthrPulso < limit).ToListAsync();
-
-        return sessions;
+        return await _db.Sessions.Where(s => s.GrSesStatus == "A" && s.GrSesDthrPulso < limit).ToListAsync();
     }
 
     public async Task Commit()
