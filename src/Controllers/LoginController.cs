@@ -91,7 +91,7 @@ namespace AuthenticationWebAPI.Controllers
                 AssertSessionManagementIsEnabled();
 
                 SessionCreateResponseData result = await _sessionService.CreateSession(dto, HttpContext);                
-                return new ApiResponse(Response, 200, Resource.CreateSessionSuccessful, result);
+                return new ApiResponse(Response, StatusCodes.Status200OK, Resource.CreateSessionSuccessful, result);
             }
             catch (SessionManagementDisabledException e)
             {
@@ -263,7 +263,7 @@ namespace AuthenticationWebAPI.Controllers
                 var result = await _verificaConexao.VerificarConexao();
                 if (result)
                 {
-                    return new ApiResponse(Response, 200, "Teste conectado");
+                    return new ApiResponse(Response, StatusCodes.Status200OK, "Teste conectado");
                 }
                 else
                 {
@@ -272,7 +272,7 @@ namespace AuthenticationWebAPI.Controllers
             }
             catch (Exception)
             {
-                return new ApiResponse(Response, 400, "Sem conexão!");
+                return new ApiResponse(Response, StatusCodes.Status400BadRequest, "Sem conexão!");
             }
         }
 
@@ -282,8 +282,7 @@ namespace AuthenticationWebAPI.Controllers
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status200OK, "application/json")]
         public string Versao()
         {
-            var version = _verificaConexao.GetVersao();
-            return version;
+            return _verificaConexao.GetVersao();
         }
 
         // Como o gerenciamento de sessão é opcional, pode ser que esteja desativado via configuração
@@ -298,12 +297,12 @@ namespace AuthenticationWebAPI.Controllers
 
         private ApiResponse LoginSuccessful(string token)
         {
-            return new ApiResponse(Response, 200, Resource.LoginSuccessful, token);
+            return new ApiResponse(Response, StatusCodes.Status200OK, Resource.LoginSuccessful, token);
         }
 
         private ApiResponse DatabaseConnectionError(DatabaseException e)
         {
-            return new ApiResponse(Response, 500, Resource.DatabaseConnectionError, e.Message);
+            return new ApiResponse(Response, StatusCodes.Status500InternalServerError, Resource.DatabaseConnectionError, e.Message);
         }        
     }
 }

@@ -115,7 +115,6 @@ public class LoginValidatorService : ILoginValidatorService
             return false;
 
         // Compara se a ultima alteração da senha + dias para expirar ultrapassaram a data atual 
-        var isExpired = dtAlterSenha.Value.AddDays(diasParaExpirar) < DateTime.Now;
-        return isExpired;
+        return dtAlterSenha.Value.AddDays(diasParaExpirar) < DateTime.Now;
     }
 }

@@ -71,8 +71,7 @@ public class SessionService : ISessionService
     public async Task<GrSes> FindSession(SessionFindRequestData model)
     {
         // Busca a sessão solicitada
-        var session = await sessionRepository.FindActiveSessionById(model.SessionId);
-        return session;
+        return await sessionRepository.FindActiveSessionById(model.SessionId);
     }
 
     public async Task UpdateSession(SessionFindRequestData model)

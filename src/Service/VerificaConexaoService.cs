@@ -17,9 +17,7 @@ public class VerificaConexaoService : IVerificaConexaoService
     {
         try
         {
-            var result = await cfgRepo.Get();
-
-            return result;
+            return await cfgRepo.Get();
         }
         catch (Exception)
         {
@@ -32,16 +30,13 @@ public class VerificaConexaoService : IVerificaConexaoService
         var fullVersion = GetFullVersion();
 
         // Remove the +commit part
-        string cleanVersion = fullVersion.Split('+')[0];
-        return cleanVersion;
+        return fullVersion.Split('+')[0];
     }
 
     private static string GetFullVersion()
     {
-        var version = Assembly.GetExecutingAssembly()
+        return Assembly.GetExecutingAssembly()
             .GetCustomAttribute<AssemblyInformationalVersionAttribute>()?
             .InformationalVersion ?? "unknown";
-
-        return version;
     }
 }
